@@ -1,0 +1,92 @@
+using System;
+using System.Net;
+using System.Net.Sockets;
+using System.Xml;
+
+namespace ValdeLor.Pegasus;
+
+public class DataHeartbeat : Data
+{
+    public DataHeartbeat() => ClearData();
+
+    public DateTime TransmissionTime
+    { get; set; } = DateTime.MinValue;
+
+    public override void ClearData()
+    {
+        try
+        {
+            base.ClearData();
+
+            TransmissionTime = DateTime.MinValue;
+        }
+        catch (Exception)
+        {
+        }
+    }
+
+    public static byte[]? BuildMessage()
+    {
+        byte[]? baRes = null;
+
+        try
+        {
+            XmlDocument xdMessage = new();
+
+            XmlNode SpClient = xdMessage.CreateNode(XmlNodeType.Element, "SPClient", string.Empty);
+            xdMessage.AppendChild(SpClient);
+
+            XmlNode pollNode = xdMessage.CreateNode(XmlNodeType.Element, "Heartbeat", string.Empty);
+            SpClient.AppendChild(pollNode);
+
+            XmlNode xnData = xdMessage.CreateNode(XmlNodeType.Element, "TranmissionTime", string.Empty);
+            xnData.InnerText = DateTime.Now.ToString("O");
+            pollNode.AppendChild(xnData);
+
+            baRes = PackMessage(xdMessage.OuterXml);
+        }
+        catch (Exception)
+        {
+        }
+
+        return baRes;
+    }
+
+    public bool LoadData(XmlNode? xnPoll, TcpClient tcpSource, IPEndPoint ipepSource)
+    {
+        bool bRes = true;
+
+        try
+        {
+            ClearData();
+            TcpSource = tcpSource;
+            EndPoint = ipepSource;
+
+            if ((xnPoll != null) && (xnPoll.Name == "Poll"))
+            {
+                XmlNode? xnData = xnPoll["TransmissionTime"];
+                if (xnData == null)
+                {
+                    bRes = false;
+                }
+                else
+                {
+                    bRes = DateTime.TryParse(xnData.InnerText, out DateTime dtRes);
+                    if (bRes)
+                    {
+                        TransmissionTime = dtRes;
+                    }
+                }
+            }
+        }
+        catch (Exception Exception)
+        {
+            bRes = false;
+        }
+
+        DataGood = bRes;
+
+        return bRes;
+    }
+
+}

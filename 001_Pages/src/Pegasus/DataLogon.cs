@@ -1,0 +1,185 @@
+using System;
+using System.Net;
+using System.Net.Sockets;
+using System.Xml;
+
+namespace ValdeLor.Pegasus;
+
+internal class DataLogon : Data
+{
+    public DataLogon() => ClearData();
+
+    public string? UserName
+    {
+        get => m_sUserName;
+        set => m_sUserName = value;
+    }
+
+    public string? Password
+    {
+        get => m_sPassword;
+        set => m_sPassword = value;
+    }
+
+    public string? Known
+    {
+        get => m_sKnown;
+        set => m_sKnown = value;
+    }
+
+    public bool Test
+    {
+        get => m_bTest;
+        set => m_bTest = value;
+    }
+
+    public DateTime TransmissionTime
+    {
+        get => m_dtTransmissionTime;
+        protected set => m_dtTransmissionTime = value;
+    }
+
+    public int ResponseCode
+    {
+        get => m_nResponseCode;
+        protected set => m_nResponseCode = value;
+    }
+
+    public string? Message
+    {
+        get => m_sMessage;
+        protected set => m_sMessage = value;
+    }
+
+    public override void ClearData()
+    {
+        try
+        {
+            base.ClearData();
+
+            m_sUserName = null;
+            m_sPassword = null;
+            m_sKnown = null;
+            m_dtTransmissionTime = DateTime.MinValue;
+            m_nResponseCode = 0;
+            m_sMessage = null;
+        }
+        catch (Exception Exception)
+        {
+        }
+    }
+
+    public byte[]? BuildMessage()
+    {
+        byte[]? baRes = null;
+
+        try
+        {
+            XmlDocument xdMessage = new();
+
+            XmlNode SpClient = xdMessage.CreateNode(XmlNodeType.Element, "SPClient", string.Empty);
+            xdMessage.AppendChild(SpClient);
+
+            XmlNode xnPoll = xdMessage.CreateNode(XmlNodeType.Element, "Logon", string.Empty);
+
+            XmlAttribute xnVersion = xdMessage.CreateAttribute("Version");
+            xnVersion.Value = "1";
+            xnPoll.Attributes?.Append(xnVersion);
+
+            SpClient.AppendChild(xnPoll);
+
+            XmlNode xnData = xdMessage.CreateNode(XmlNodeType.Element, "UserName", string.Empty);
+            xnData.InnerText = UserName ?? string.Empty;
+            xnPoll.AppendChild(xnData);
+
+            xnData = xdMessage.CreateNode(XmlNodeType.Element, "Password", string.Empty);
+            xnData.InnerText = Password ?? string.Empty;
+            xnPoll.AppendChild(xnData);
+
+            xnData = xdMessage.CreateNode(XmlNodeType.Element, "Known", string.Empty);
+            xnData.InnerText = Known ?? string.Empty;
+            xnPoll.AppendChild(xnData);
+
+            xnData = xdMessage.CreateNode(XmlNodeType.Element, "Test", string.Empty);
+            xnData.InnerText = Test.ToString();
+            xnPoll.AppendChild(xnData);
+
+            baRes = PackMessage(xdMessage.OuterXml);
+        }
+        catch (Exception Exception)
+        {
+        }
+
+        return baRes;
+    }
+
+    public bool LoadData(XmlNode? xnPoll, TcpClient tcpSource, IPEndPoint ipepSource)
+    {
+        bool bRes = true;
+
+        try
+        {
+            ClearData();
+            TcpSource = tcpSource;
+            EndPoint = ipepSource;
+
+            if ((xnPoll != null) && (xnPoll.Name == "Logon"))
+            {
+                XmlNode? xnData = xnPoll["TransmissionTime"];
+                if (xnData == null)
+                {
+                    bRes = false;
+                }
+                else
+                {
+                    bRes = DateTime.TryParse(xnData.InnerText, out DateTime dtRes);
+                    if (bRes)
+                    {
+                        TransmissionTime = dtRes;
+                    }
+                }
+                xnData = xnPoll["ResponseCode"];
+                if (xnData == null)
+                {
+                    bRes = false;
+                }
+                else
+                {
+                    bRes = int.TryParse(xnData.InnerText, out int nRes);
+                    if (bRes)
+                    {
+                        ResponseCode = nRes;
+                    }
+                }
+                xnData = xnPoll["Message"];
+                if (xnData != null)
+                {
+                    Message = xnData.InnerText;
+                }
+            }
+        }
+        catch (Exception Exception)
+        {
+            bRes = false;
+        }
+
+        DataGood = bRes;
+
+        return bRes;
+    }
+
+    string? m_sUserName;
+
+    string? m_sPassword;
+
+    string? m_sKnown;
+
+    bool m_bTest;
+
+    DateTime m_dtTransmissionTime = DateTime.MinValue;
+
+    int m_nResponseCode = 0;
+
+    string? m_sMessage;
+
+}
