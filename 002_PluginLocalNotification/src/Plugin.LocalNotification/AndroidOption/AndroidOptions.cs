@@ -1,0 +1,14 @@
+namespace Plugin.LocalNotification.AndroidOption;
+
+public class AndroidOptions
+{
+}
+
+public class AndroidLaunch
+{
+    public bool InHighPriority { get; set; }
+}
+
+public class AndroidGeofenceOptions
+{
+}

@@ -1,0 +1,5 @@
+namespace Plugin.LocalNotification.WindowsOption;
+
+public class WindowsOptions
+{
+}
