@@ -12,6 +12,9 @@ public partial class GlobalDataVM : ObservableObject
     [ObservableProperty]
     private bool m_ServerDataChanged;
 
+    [ObservableProperty]
+    private bool m_IsRENRONOR;
+
     internal bool IsActive { get; set; }
     internal bool ReturningFromInactive { get; set; }
     internal bool DisclaimerBeingShown { get; set; }

@@ -1,4 +1,3 @@
-using ValdeLor.Services;
 namespace ValdeLor.Pages;
 
 [XamlCompilation(XamlCompilationOptions.Compile)]

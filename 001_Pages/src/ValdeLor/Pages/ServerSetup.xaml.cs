@@ -22,7 +22,7 @@ namespace ValdeLor.Pages
 
         #region Class life cycle
 
-        public ServerSetup(ServerEntry seServer, bool bIsNewServer)
+        public ServerSetup(ServerEntry seServer, bool bNew = false)
         {
             InitializeComponent();
 
@@ -30,7 +30,7 @@ namespace ValdeLor.Pages
             {
                 m_bDoingSetup = true;
                 Shell.SetBackButtonBehavior(this, new BackButtonBehavior { IsVisible = false, IsEnabled = false });
-                m_bIsNewServer = bIsNewServer;
+                m_bIsNewServer = bNew;
                 if (seServer != null)
                 {
                     m_seServer = seServer;

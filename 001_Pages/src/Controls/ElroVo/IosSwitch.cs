@@ -1,0 +1,5 @@
+namespace ValdeLor.Controls.ElroVo;
+
+public class IosSwitch : Switch
+{
+}
