@@ -36,8 +36,10 @@ namespace CommunityToolkit.Maui.Extensions
         public static void ShowPopup(this Page page, Popup popup)
         {
             Screen.Popups.Add(popup);
-            Screen.Log("popup opened");
+            Screen.Log("popup opened: " + string.Join(" / ", Labels(popup)));
         }
+
+        private static IEnumerable<string> Labels(Element e) => (e is Label l ? [l.Text] : Array.Empty<string>()).Concat(e.LogicalChildren.SelectMany(Labels));
 
         public static Task ClosePopupAsync(this Page page)
         {

@@ -555,6 +555,21 @@ internal class Server : IDisposable
 
     void SendHeartbeat()
     {
+        try
+        {
+            if (Connected)
+            {
+                byte[]? baMessage = DataHeartbeat.BuildMessage();
+                if (baMessage != null)
+                {
+                    m_dtLastMessage = DateTime.UtcNow;
+                    m_nsTcpStream?.Write(baMessage, 0, baMessage.Length);
+                }
+            }
+        }
+        catch (Exception Exception)
+        {
+        }
     }
 
     internal async Task<bool> Login(string sUserName, string sPassword, string sKnown, bool bTest)
