@@ -123,7 +123,7 @@ void Execute(string sCommand)
     }
 }
 
-Page TopPage() => ((NavigationPage)((Microsoft.Maui.Controls.Application)Microsoft.Maui.Controls.Application.Current!).m_wWindow!.Page).CurrentPage;
+Page TopPage() => ((NavigationPage)Application.Current!.m_wWindow!.Page).CurrentPage;
 
 IEnumerable<Element> Visible(Element e)
 {
