@@ -29,7 +29,7 @@ namespace Android.App
 
 namespace Android.Content.PM
 {
-    public enum LaunchMode { Multiple, SingleTop }
+    public enum LaunchMode { SingleTop = 1 }
 
     [Flags]
     public enum ConfigChanges

@@ -133,7 +133,7 @@ namespace Microsoft.Maui.Controls
                 string sOld = m_sText;
                 m_sText = value ?? string.Empty;
                 if (sOld != m_sText)
-                    TextChanged?.Invoke(this, new TextChangedEventArgs(sOld, m_sText));
+                    TextChanged?.Invoke(this, new TextChangedEventArgs());
             }
         }
     }
@@ -150,7 +150,7 @@ namespace Microsoft.Maui.Controls
                 if (m_bToggled == value)
                     return;
                 m_bToggled = value;
-                Toggled?.Invoke(this, new ToggledEventArgs(value));
+                Toggled?.Invoke(this, new ToggledEventArgs());
             }
         }
     }
@@ -209,25 +209,12 @@ namespace Microsoft.Maui.Controls
     public class TapGestureRecognizer
     {
         public event EventHandler<TappedEventArgs>? Tapped;
-        internal void SendTapped(View vView) => Tapped?.Invoke(vView, new TappedEventArgs(null));
+        internal void SendTapped(View vView) => Tapped?.Invoke(vView, new TappedEventArgs());
     }
 
-    public class TextChangedEventArgs(string oldTextValue, string newTextValue) : EventArgs
-    {
-        public string OldTextValue { get; } = oldTextValue;
-        public string NewTextValue { get; } = newTextValue;
-    }
-
-    public class ToggledEventArgs(bool value) : EventArgs
-    {
-        public bool Value { get; } = value;
-    }
-
-    public class TappedEventArgs(object? parameter) : EventArgs
-    {
-        public object? Parameter { get; } = parameter;
-    }
-
+    public class TextChangedEventArgs : EventArgs { }
+    public class ToggledEventArgs : EventArgs { }
+    public class TappedEventArgs : EventArgs { }
     public class SelectionChangedEventArgs : EventArgs { }
     public class NavigatedToEventArgs : EventArgs { }
     public class NavigatedFromEventArgs : EventArgs { }
@@ -471,11 +458,11 @@ namespace Microsoft.Maui
 
 namespace Microsoft.Maui.Controls.Xaml
 {
-    public enum XamlCompilationOptions { Skip, Compile }
+    public enum XamlCompilationOptions { Compile }
 
     [AttributeUsage(AttributeTargets.Class)]
-    public sealed class XamlCompilationAttribute(XamlCompilationOptions xamlCompilationOptions) : Attribute
+    public sealed class XamlCompilationAttribute : Attribute
     {
-        public XamlCompilationOptions XamlCompilationOptions { get; } = xamlCompilationOptions;
+        public XamlCompilationAttribute(XamlCompilationOptions xamlCompilationOptions) { }
     }
 }

@@ -119,7 +119,7 @@ namespace Microsoft.Maui.ApplicationModel
         }
     }
 
-    public enum BrowserLaunchMode { SystemPreferred, External }
+    public enum BrowserLaunchMode { SystemPreferred }
 
     public class Browser
     {

@@ -33,7 +33,6 @@ public partial class EnterPIN : ContentPage
                 MainPage.GlobalData.PINChecked = false;
 
             BnCancel.IsVisible = !MainPINEntry;
-            ShowState();
         }
         catch (Exception) { }
 
