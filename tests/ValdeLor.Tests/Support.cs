@@ -42,9 +42,6 @@ internal static class Programs
         Assert.True(p.WaitForExit(120_000), "the device did not stop");
         return tOutput.Result;
     }
-
-    // The screens the device printed, one a string, each starting with its "== title ==" line.
-    internal static string[] Screens(string sOutput) => sOutput.Split("== ").Skip(1).Select(s => "== " + s).ToArray();
 }
 
 // The tracking-server stand-in, on loopback, with its own users file.
