@@ -134,7 +134,7 @@ public static class Utils
                 nReturn = 24 + ((nMinutes - 60) / 10);
             else if (nMinutes <= 360)
                 nReturn = 30 + ((nMinutes - 120) / 15);
-            else if (nMinutes <= 720)
+            else if (nMinutes <= 960)
                 nReturn = 46 + ((nMinutes - 360) / 30);
         } catch (System.Exception ex)
         {

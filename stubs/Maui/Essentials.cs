@@ -216,5 +216,11 @@ namespace Microsoft.Maui.Storage
             s_dfSecure.Set(key, value);
             return Task.CompletedTask;
         }
+
+        public static bool Remove(string key)
+        {
+            s_dfSecure.Set(key, null);
+            return true;
+        }
     }
 }

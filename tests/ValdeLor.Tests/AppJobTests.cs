@@ -111,6 +111,7 @@ public class AppJobTests(PinnedDevice pd)
         Assert.Contains("[Label] Incorrect PIN", After(s, "tap OK", 2));
         Assert.Contains("[Label] Enter a new PIN", After(s, "tap OK", 3));
         Assert.Contains("== MainMenu ==", After(s, "tap OK", 5));
+        Assert.DoesNotContain("\"PIN\"", File.ReadAllText(Path.Combine(sDir, "preferences.json")));
 
         string sRestart = Programs.Device(sDir, [.. Pin("1234"), .. Pin("4321")]);
         Assert.Contains("[Label] Incorrect PIN", After(sRestart, "tap OK", 1));
@@ -210,8 +211,9 @@ public class AppJobTests(PinnedDevice pd)
         Assert.Contains("Test=True -> ResponseCode 10", sLog);
         Assert.Contains("Test=True -> ResponseCode 0", sLog);
 
-        string sNoServer = Programs.Device(sDir, [.. asOpen, "tap TestConnectionBn", "wait 500"]);
-        Assert.Contains("(alert) Test Failed: An error occurred during the test: Could not connect to server.", After(sNoServer, "tap TestConnectionBn"));
+        string sNoServer = Programs.Device(sDir, [.. asOpen, "type KnownEntry", "tap TestConnectionBn", "answer Yes", "type KnownEntry 77", "tap TestConnectionBn", "answer Yes", "wait 500"]);
+        Assert.DoesNotContain("(alert)", After(sNoServer, "answer Yes", 1));
+        Assert.Contains("(alert) Test Failed: An error occurred during the test: Could not connect to server.", After(sNoServer, "answer Yes", 2));
     }
 
     [Fact]
@@ -255,6 +257,7 @@ public class AppJobTests(PinnedDevice pd)
         string s = Programs.Device(pd.Copy(),
             [.. Pin("1234"), "tap Alpha", "wait 500", "tap BnNext", "tap BnNext", "tap BnNext", "tap Main Menu", "back", "tap Disconnect from server", "tap Alpha", "wait 500"]);
         Assert.Contains("[Label] Option 4A", After(s, "tap Alpha"));
+        Assert.DoesNotContain("(disabled)", After(s, "tap Alpha"));
         string sRowB = After(s, "tap BnNext", 1);
         Assert.All(new[] { "[Label] Option 1B", "[Label] Disconnect from server", "[Label] Main Menu" }, sLabel => Assert.Contains(sLabel, sRowB));
         Assert.DoesNotContain("Option 4", sRowB);

@@ -80,6 +80,18 @@ public class PegasusTests
     }
 
     [Fact]
+    public void HeartbeatIsReadBackWithItsTime()
+    {
+        byte[] baFrame = DataHeartbeat.BuildMessage()!;
+        XmlDocument xd = new();
+        xd.LoadXml(Encoding.UTF8.GetString(baFrame, 8, baFrame.Length - 12));
+        DataHeartbeat? dh = Data.LoadData(xd.SelectSingleNode("SPClient"), null!, null!) as DataHeartbeat;
+        Assert.True(DateTime.Now - dh?.TransmissionTime < TimeSpan.FromMinutes(1));
+        xd.LoadXml("<SPClient><Heartbeat /></SPClient>");
+        Assert.Null(Data.LoadData(xd.SelectSingleNode("SPClient"), null!, null!));
+    }
+
+    [Fact]
     public void Crc32GivesTheCheckValue()
     {
         Assert.Equal(0xCBF43926u, new Crc32().Get(Encoding.ASCII.GetBytes("123456789")));
@@ -128,11 +140,10 @@ public class PegasusTests
     [Fact]
     public void MessageMinutesAtTheirRangeEdges()
     {
-        int[] anMM = [0, 15, 16, 24, 25, 30, 31, 46, 47, 58];
-        int[] anMinutes = [0, 15, 20, 60, 70, 120, 135, 360, 390, 720];
+        int[] anMM = [0, 15, 16, 24, 25, 30, 31, 46, 47, 58, 59, 66];
+        int[] anMinutes = [0, 15, 20, 60, 70, 120, 135, 360, 390, 720, 750, 960];
         Assert.Equal(anMinutes, anMM.Select(Utils.MMToMinutes));
         Assert.Equal(anMM, anMinutes.Select(Utils.MMFromMinutes));
-        Assert.Equal(960, Utils.MMToMinutes(66));
         Assert.Equal(0, Utils.MMToMinutes(67));
         Assert.Equal(0, Utils.MMToMinutes(-1));
         Assert.Equal(0, Utils.MMFromMinutes(-5));

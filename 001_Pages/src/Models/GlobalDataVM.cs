@@ -104,7 +104,9 @@ public partial class GlobalDataVM : ObservableObject
     {
         try {
             if (ServerDataChanged) {
-                Microsoft.Maui.Storage.Preferences.Set(nameof(PIN), PIN.ToString());
+                Task taskSetPIN = Microsoft.Maui.Storage.SecureStorage.SetAsync(nameof(PIN), PIN.ToString());
+                _ = taskSetPIN.Wait(1000);
+                Microsoft.Maui.Storage.Preferences.Remove(nameof(PIN));
 
                 SaveServerList();
 
@@ -150,7 +152,10 @@ public partial class GlobalDataVM : ObservableObject
             DisclaimerAccepted = Microsoft.Maui.Storage.Preferences.Get(nameof(DisclaimerAccepted), DateTime.MinValue);
 
             UsePINMainPage = Microsoft.Maui.Storage.Preferences.Get(nameof(UsePINMainPage), true); // Default to true for new users. We expect them to disable this if they prefer not to use it.
-            if (!int.TryParse(Microsoft.Maui.Storage.Preferences.Get(nameof(PIN), "-1"), out m_nPIN)) {
+            Task<string?> taskPIN = Microsoft.Maui.Storage.SecureStorage.Default.GetAsync(nameof(PIN));
+            _ = taskPIN.Wait(1000);
+            string? strPIN = taskPIN.IsCompletedSuccessfully ? taskPIN.Result : null;
+            if (!int.TryParse(strPIN ?? Microsoft.Maui.Storage.Preferences.Get(nameof(PIN), "-1"), out m_nPIN)) {
                 m_nPIN = -1; // Default to not force PIN if the setting is corrupted or missing.
             }
 
@@ -161,6 +166,11 @@ public partial class GlobalDataVM : ObservableObject
                 if (prefs != null) {
                     ServerList = new ObservableCollection<ServerEntry>(prefs);
                 }
+            }
+
+            if (Microsoft.Maui.Storage.Preferences.ContainsKey(nameof(PIN))) {
+                ServerDataChanged = true;
+                SaveServerData();
             }
         } catch (Exception) {
         }
@@ -173,6 +183,8 @@ public partial class GlobalDataVM : ObservableObject
             Microsoft.Maui.Storage.Preferences.Remove(nameof(DisclaimerAccepted));
             Microsoft.Maui.Storage.Preferences.Remove(nameof(UsePINMainPage));
             Microsoft.Maui.Storage.Preferences.Remove(nameof(PIN));
+            Microsoft.Maui.Storage.SecureStorage.Remove(nameof(PIN));
+            Microsoft.Maui.Storage.Preferences.Remove(nameof(ServerList));
         } catch (Exception) {
         }
     }

@@ -277,6 +277,10 @@ namespace ValdeLor
 
         private void SetupButtons()
         {
+            Button1.IsEnabled = true;
+            Button2.IsEnabled = true;
+            Button3.IsEnabled = true;
+
             if (m_nButtonPage == 0)
             {
                 Button1Text.Text = "Option 1A";

@@ -39,7 +39,7 @@ public class DataHeartbeat : Data
             XmlNode pollNode = xdMessage.CreateNode(XmlNodeType.Element, "Heartbeat", string.Empty);
             SpClient.AppendChild(pollNode);
 
-            XmlNode xnData = xdMessage.CreateNode(XmlNodeType.Element, "TranmissionTime", string.Empty);
+            XmlNode xnData = xdMessage.CreateNode(XmlNodeType.Element, "TransmissionTime", string.Empty);
             xnData.InnerText = DateTime.Now.ToString("O");
             pollNode.AppendChild(xnData);
 
@@ -62,7 +62,7 @@ public class DataHeartbeat : Data
             TcpSource = tcpSource;
             EndPoint = ipepSource;
 
-            if ((xnPoll != null) && (xnPoll.Name == "Poll"))
+            if ((xnPoll != null) && (xnPoll.Name == "Heartbeat"))
             {
                 XmlNode? xnData = xnPoll["TransmissionTime"];
                 if (xnData == null)

@@ -145,7 +145,7 @@ internal class DataLogon : Data
                 }
                 else
                 {
-                    bRes = int.TryParse(xnData.InnerText, out int nRes);
+                    bRes = int.TryParse(xnData.InnerText, out int nRes) && bRes;
                     if (bRes)
                     {
                         ResponseCode = nRes;

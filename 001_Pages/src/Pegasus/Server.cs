@@ -48,6 +48,9 @@ internal class Server : IDisposable
         {
             if (disposing)
             {
+                Stop();
+                m_areServerProcess.Dispose();
+                m_mreServerFinished.Dispose();
                 m_tcpServer?.Close();
                 m_tcpServer?.Dispose();
                 m_tcpServer = null;
@@ -362,6 +365,10 @@ internal class Server : IDisposable
                     {
                         sRes = Encoding.UTF8.GetString(baCheck, 8, nMessageSize);
                     }
+                    else
+                    {
+                        sRes = string.Empty;
+                    }
 
                     lbPartialMessage.RemoveRange(0, nMessageSize + 12);
                 }
@@ -417,6 +424,7 @@ internal class Server : IDisposable
                     {
                         m_nHeartbeatRetry--;
 
+                        m_swLastHeartbeat.Restart();
                         SendHeartbeat();
                     }
                 }

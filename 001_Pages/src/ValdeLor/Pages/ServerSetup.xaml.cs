@@ -266,7 +266,7 @@ namespace ValdeLor.Pages
                 if (m_bDataChanged)
                 {
                     bool response = await DisplayAlertAsync("Data Changed", "The data has been changed.\nSave data and test connection?\nIf \"No\" the test will NOT be carried out.", "Yes", "No");
-                    if (response == false)
+                    if (response == false || SaveServerBn.IsEnabled == false)
                         return;
 
                     SaveServer_Clicked(sender, e);

@@ -66,7 +66,7 @@ namespace ValdeLor.Pages
                         ServerListView.ScrollTo( seScrollTo, position: ScrollToPosition.Center );
                     };
                 }else{ 
-                    MainThread.BeginInvokeOnMainThread(() => { Initialise(); }); 
+                    MainThread.BeginInvokeOnMainThread(() => { Initialise(seScrollTo); }); 
                 }
             }catch(Exception){}
         }
