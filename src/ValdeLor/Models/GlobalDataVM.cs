@@ -121,10 +121,10 @@ public partial class GlobalDataVM : ObservableObject
         try {
             // Load DeviceGUID from SecureStorage
             string? strDeviceGUIDFromSecureStorage = null;
-            Task<string?> taskDisclaimer = Microsoft.Maui.Storage.SecureStorage.Default.GetAsync("DeviceGUID");
-            _ = taskDisclaimer.Wait(1000);
-            if (taskDisclaimer.IsCompletedSuccessfully) {
-                strDeviceGUIDFromSecureStorage = taskDisclaimer.Result;
+            Task<string?> taskDeviceGUID = Microsoft.Maui.Storage.SecureStorage.Default.GetAsync("DeviceGUID");
+            _ = taskDeviceGUID.Wait(1000);
+            if (taskDeviceGUID.IsCompletedSuccessfully) {
+                strDeviceGUIDFromSecureStorage = taskDeviceGUID.Result;
             }
 
             if (Microsoft.Maui.Storage.Preferences.ContainsKey("DeviceGUID")) {
@@ -144,8 +144,8 @@ public partial class GlobalDataVM : ObservableObject
             }
 
             if (string.IsNullOrWhiteSpace(strDeviceGUIDFromSecureStorage)) {
-                Task taskSetRememberGUIDAccepted = Microsoft.Maui.Storage.SecureStorage.SetAsync("DeviceGUID", m_guidDevice.ToString());
-                _ = taskSetRememberGUIDAccepted.Wait(1000);
+                Task taskSetDeviceGUID = Microsoft.Maui.Storage.SecureStorage.SetAsync("DeviceGUID", m_guidDevice.ToString());
+                _ = taskSetDeviceGUID.Wait(1000);
             }
 
             // Load when DisclaimerAccepted from Preferences

@@ -50,7 +50,7 @@ public partial class Disclaimer : ContentPage
         }
         catch (Exception ex)
         {
-            Debug.WriteLine($"Set_Settings.xaml.cs.OnNavigatedTo: {ex}");
+            Debug.WriteLine($"Disclaimer.xaml.cs.OnNavigatedTo: {ex}");
         }
         base.OnNavigatedTo(args);
     }
@@ -65,7 +65,7 @@ public partial class Disclaimer : ContentPage
         }
         catch (Exception e)
         {
-            Debug.WriteLine($"Settings.xaml.cs OnNavigatedFrom: {e}");
+            Debug.WriteLine($"Disclaimer.xaml.cs.OnNavigatedFrom: {e}");
         }
         base.OnNavigatedFrom(args);
     }

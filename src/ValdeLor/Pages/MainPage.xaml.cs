@@ -476,10 +476,10 @@ namespace ValdeLor
                 m_tConnectToServer?.Stop();
                 m_tConnectToServer = null;
 
-                int nPressWaitTimeMS = 15;
+                int nConnectWaitTimeMS = 15;
 
                 m_tConnectToServer = Application.Current?.Dispatcher.CreateTimer();
-                m_tConnectToServer?.Interval = TimeSpan.FromMilliseconds(nPressWaitTimeMS);
+                m_tConnectToServer?.Interval = TimeSpan.FromMilliseconds(nConnectWaitTimeMS);
                 m_tConnectToServer?.Tick += ConnectToServer_Tick;
                 m_tConnectToServer?.Start();
             }

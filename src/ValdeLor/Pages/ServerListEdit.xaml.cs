@@ -89,15 +89,15 @@ namespace ValdeLor.Pages
 
         async void Server_Clicked(object sender, System.EventArgs e){
             try{
-                var b = sender as Button;
-                if (b != null) {
-                    var cont = b.BindingContext as ServerEntry;
-                    if (cont != null) {
+                var bnServer = sender as Button;
+                if (bnServer != null) {
+                    var seServer = bnServer.BindingContext as ServerEntry;
+                    if (seServer != null) {
                         if (m_bEdit) {
-                            m_seScrollTo = cont;
-                            await this.Navigation.PushAsync(new ServerSetup(cont));
+                            m_seScrollTo = seServer;
+                            await this.Navigation.PushAsync(new ServerSetup(seServer));
                         }else{
-                            MainPage.GetMainPage?.SetServer( cont );
+                            MainPage.GetMainPage?.SetServer( seServer );
                             await this.Navigation.PopAsync();
                         }
                     }

@@ -78,12 +78,12 @@ namespace ValdeLor.Pages
         {
             try
             {
-                bool bHasUnsavedChanges = false;
+                bool bRequiredFieldMissing = false;
 
                 // Check for missing required fields
                 if (ServerNameEntry.Text == null || ServerNameEntry.Text.Trim().Length == 0)
                 {
-                    bHasUnsavedChanges = true;
+                    bRequiredFieldMissing = true;
                     ErrorServerNameRequired.IsVisible = true;
                     ErrorServerNameRequired.IsEnabled = true;
                 }
@@ -95,7 +95,7 @@ namespace ValdeLor.Pages
 
                 if (ServerAddressEntry.Text == null || ServerAddressEntry.Text.Trim().Length == 0)
                 {
-                    bHasUnsavedChanges = true;
+                    bRequiredFieldMissing = true;
                     ErrorServerAddressRequired.IsVisible = true;
                     ErrorServerAddressRequired.IsEnabled = true;
                 }
@@ -107,7 +107,7 @@ namespace ValdeLor.Pages
 
                 if (UserNameEntry.Text == null || UserNameEntry.Text.Trim().Length == 0)
                 {
-                    bHasUnsavedChanges = true;
+                    bRequiredFieldMissing = true;
                     ErrorUserNameRequired.IsVisible = true;
                     ErrorUserNameRequired.IsEnabled = true;
                 }
@@ -119,7 +119,7 @@ namespace ValdeLor.Pages
 
                 if (PasswordEntry.Text == null || PasswordEntry.Text.Trim().Length == 0)
                 {
-                    bHasUnsavedChanges = true;
+                    bRequiredFieldMissing = true;
                     ErrorPasswordRequired.IsVisible = true;
                     ErrorPasswordRequired.IsEnabled = true;
                 }
@@ -131,7 +131,7 @@ namespace ValdeLor.Pages
 
                 if (KnownEntry.Text == null || KnownEntry.Text.Trim().Length == 0)
                 {
-                    bHasUnsavedChanges = true;
+                    bRequiredFieldMissing = true;
                     ErrorKnownRequired.IsVisible = true;
                     ErrorKnownRequired.IsEnabled = true;
                 }
@@ -141,7 +141,7 @@ namespace ValdeLor.Pages
                     ErrorKnownRequired.IsEnabled = false;
                 }
 
-                SaveServerBn.IsEnabled = m_bDataChanged && !bHasUnsavedChanges;
+                SaveServerBn.IsEnabled = m_bDataChanged && !bRequiredFieldMissing;
                 SaveServerBn.BackgroundColor = SaveServerBn.IsEnabled ? Colors.Blue : Colors.Gray;
                 SaveServerBn.TextColor = Colors.White;
 
@@ -424,15 +424,15 @@ namespace ValdeLor.Pages
                 TestConnectionBn.IsEnabled = false;
                 TestConnectionBn.BackgroundColor = Colors.LightBlue;
 
-                using (var qs = new Server(m_seServer.Address, 5014))
+                using (var sServer = new Server(m_seServer.Address, 5014))
                 {
-                    if (qs.Start(0))
+                    if (sServer.Start(0))
                     {
                         bool bConnected = false;
 
-                        if (qs.Connected == false)
+                        if (sServer.Connected == false)
                         {
-                            bConnected = await qs.Connect();
+                            bConnected = await sServer.Connect();
 
                             if (bConnected == false)
                             {
@@ -442,17 +442,17 @@ namespace ValdeLor.Pages
 
                         if (bConnected)
                         {
-                            if (await qs.Login(m_seServer.UserName, m_seServer.Password, m_seServer.Known, true))
+                            if (await sServer.Login(m_seServer.UserName, m_seServer.Password, m_seServer.Known, true))
                             {
                                 bSuccess = true;
                             }
                             else
                             {
-                                sErrorMessage = qs.ConnectError ?? "Login failed. Please check your username, password, and known values.";
+                                sErrorMessage = sServer.ConnectError ?? "Login failed. Please check your username, password, and known values.";
                             }
                         }
 
-                        qs.Stop();
+                        sServer.Stop();
                     }
                     else
                     {

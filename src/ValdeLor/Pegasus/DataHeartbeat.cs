@@ -33,15 +33,15 @@ public class DataHeartbeat : Data
         {
             XmlDocument xdMessage = new();
 
-            XmlNode SpClient = xdMessage.CreateNode(XmlNodeType.Element, "SPClient", string.Empty);
-            xdMessage.AppendChild(SpClient);
+            XmlNode xnSPClient = xdMessage.CreateNode(XmlNodeType.Element, "SPClient", string.Empty);
+            xdMessage.AppendChild(xnSPClient);
 
-            XmlNode pollNode = xdMessage.CreateNode(XmlNodeType.Element, "Heartbeat", string.Empty);
-            SpClient.AppendChild(pollNode);
+            XmlNode xnHeartbeat = xdMessage.CreateNode(XmlNodeType.Element, "Heartbeat", string.Empty);
+            xnSPClient.AppendChild(xnHeartbeat);
 
             XmlNode xnData = xdMessage.CreateNode(XmlNodeType.Element, "TransmissionTime", string.Empty);
             xnData.InnerText = DateTime.Now.ToString("O");
-            pollNode.AppendChild(xnData);
+            xnHeartbeat.AppendChild(xnData);
 
             baRes = PackMessage(xdMessage.OuterXml);
         }
@@ -52,7 +52,7 @@ public class DataHeartbeat : Data
         return baRes;
     }
 
-    public bool LoadData(XmlNode? xnPoll, TcpClient tcpSource, IPEndPoint ipepSource)
+    public bool LoadData(XmlNode? xnHeartbeat, TcpClient tcpSource, IPEndPoint ipepSource)
     {
         bool bRes = true;
 
@@ -62,9 +62,9 @@ public class DataHeartbeat : Data
             TcpSource = tcpSource;
             EndPoint = ipepSource;
 
-            if ((xnPoll != null) && (xnPoll.Name == "Heartbeat"))
+            if ((xnHeartbeat != null) && (xnHeartbeat.Name == "Heartbeat"))
             {
-                XmlNode? xnData = xnPoll["TransmissionTime"];
+                XmlNode? xnData = xnHeartbeat["TransmissionTime"];
                 if (xnData == null)
                 {
                     bRes = false;

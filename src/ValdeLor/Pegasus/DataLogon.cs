@@ -77,32 +77,32 @@ internal class DataLogon : Data
         {
             XmlDocument xdMessage = new();
 
-            XmlNode SpClient = xdMessage.CreateNode(XmlNodeType.Element, "SPClient", string.Empty);
-            xdMessage.AppendChild(SpClient);
+            XmlNode xnSPClient = xdMessage.CreateNode(XmlNodeType.Element, "SPClient", string.Empty);
+            xdMessage.AppendChild(xnSPClient);
 
-            XmlNode xnPoll = xdMessage.CreateNode(XmlNodeType.Element, "Logon", string.Empty);
+            XmlNode xnLogon = xdMessage.CreateNode(XmlNodeType.Element, "Logon", string.Empty);
 
             XmlAttribute xnVersion = xdMessage.CreateAttribute("Version");
             xnVersion.Value = "1";
-            xnPoll.Attributes?.Append(xnVersion);
+            xnLogon.Attributes?.Append(xnVersion);
 
-            SpClient.AppendChild(xnPoll);
+            xnSPClient.AppendChild(xnLogon);
 
             XmlNode xnData = xdMessage.CreateNode(XmlNodeType.Element, "UserName", string.Empty);
             xnData.InnerText = UserName ?? string.Empty;
-            xnPoll.AppendChild(xnData);
+            xnLogon.AppendChild(xnData);
 
             xnData = xdMessage.CreateNode(XmlNodeType.Element, "Password", string.Empty);
             xnData.InnerText = Password ?? string.Empty;
-            xnPoll.AppendChild(xnData);
+            xnLogon.AppendChild(xnData);
 
             xnData = xdMessage.CreateNode(XmlNodeType.Element, "Known", string.Empty);
             xnData.InnerText = Known ?? string.Empty;
-            xnPoll.AppendChild(xnData);
+            xnLogon.AppendChild(xnData);
 
             xnData = xdMessage.CreateNode(XmlNodeType.Element, "Test", string.Empty);
             xnData.InnerText = Test.ToString();
-            xnPoll.AppendChild(xnData);
+            xnLogon.AppendChild(xnData);
 
             baRes = PackMessage(xdMessage.OuterXml);
         }
@@ -113,7 +113,7 @@ internal class DataLogon : Data
         return baRes;
     }
 
-    public bool LoadData(XmlNode? xnPoll, TcpClient tcpSource, IPEndPoint ipepSource)
+    public bool LoadData(XmlNode? xnLogon, TcpClient tcpSource, IPEndPoint ipepSource)
     {
         bool bRes = true;
 
@@ -123,9 +123,9 @@ internal class DataLogon : Data
             TcpSource = tcpSource;
             EndPoint = ipepSource;
 
-            if ((xnPoll != null) && (xnPoll.Name == "Logon"))
+            if ((xnLogon != null) && (xnLogon.Name == "Logon"))
             {
-                XmlNode? xnData = xnPoll["TransmissionTime"];
+                XmlNode? xnData = xnLogon["TransmissionTime"];
                 if (xnData == null)
                 {
                     bRes = false;
@@ -138,7 +138,7 @@ internal class DataLogon : Data
                         TransmissionTime = dtRes;
                     }
                 }
-                xnData = xnPoll["ResponseCode"];
+                xnData = xnLogon["ResponseCode"];
                 if (xnData == null)
                 {
                     bRes = false;
@@ -151,7 +151,7 @@ internal class DataLogon : Data
                         ResponseCode = nRes;
                     }
                 }
-                xnData = xnPoll["Message"];
+                xnData = xnLogon["Message"];
                 if (xnData != null)
                 {
                     Message = xnData.InnerText;

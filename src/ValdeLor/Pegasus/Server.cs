@@ -389,7 +389,7 @@ internal class Server : IDisposable
             m_mreServerFinished.Reset();
 
             m_swLastHeartbeat.Start();
-            m_nNextNextHeartbeat = 0;
+            m_nNextHeartbeat = 0;
 
             List<byte> lbMessage = [];
 
@@ -409,11 +409,11 @@ internal class Server : IDisposable
                     }
                 }
 
-                if (m_bHeartbeatNow || (m_swLastHeartbeat.Elapsed.TotalSeconds >= m_nNextNextHeartbeat))
+                if (m_bHeartbeatNow || (m_swLastHeartbeat.Elapsed.TotalSeconds >= m_nNextHeartbeat))
                 {
                     m_nHeartbeatRetry = 3;
                     m_bHeartbeatNow = false;
-                    m_nNextNextHeartbeat = m_nHeartbeatTime;
+                    m_nNextHeartbeat = m_nHeartbeatTime;
                     m_swLastHeartbeat.Restart();
                     SendHeartbeat();
                 }
@@ -695,7 +695,7 @@ internal class Server : IDisposable
     bool m_bServerCancel = false;
 
     readonly Stopwatch m_swLastHeartbeat = new();
-    int m_nNextNextHeartbeat = 0;
+    int m_nNextHeartbeat = 0;
     int m_nHeartbeatRetry = 3;
     readonly int m_nHeartbeatTime = 30;
     int m_nHeartbeatTimeout = 5000;

@@ -15,8 +15,8 @@ public static class Utils
         {
             using (var swStringWriter = new System.IO.StringWriter())
             {
-                var xwWriter = new System.Xml.XmlWriterSettings { OmitXmlDeclaration = true };
-                using (var xmlTW = System.Xml.XmlWriter.Create(swStringWriter, xwWriter))
+                var xwsSettings = new System.Xml.XmlWriterSettings { OmitXmlDeclaration = true };
+                using (var xmlTW = System.Xml.XmlWriter.Create(swStringWriter, xwsSettings))
                 {
                     xdDoc.WriteTo(xmlTW);
                     xmlTW.Flush();
