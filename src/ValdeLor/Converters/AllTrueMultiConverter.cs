@@ -15,7 +15,7 @@ public class AllTrueMultiConverter : IMultiValueConverter
 
         foreach (var v in values)
         {
-            bool isTrue = v is bool && (bool)v;
+            bool isTrue = v is true;
             if (!isTrue)
                 return false;
         }
@@ -24,7 +24,7 @@ public class AllTrueMultiConverter : IMultiValueConverter
 
     public object[]? ConvertBack(object? value, Type[] targetTypes, object? parameter, CultureInfo culture)
     {
-        bool valueBool = value is bool ? (bool)value : false;
+        bool valueBool = value is true;
 
         if (targetTypes.Any(t => !t.IsAssignableFrom(typeof(bool))))
             return null;

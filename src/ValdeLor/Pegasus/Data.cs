@@ -98,7 +98,7 @@ public class Data
                 baRes = lbMessage.ToArray();
             }
         }
-        catch (Exception Exception)
+        catch (Exception)
         {
             baRes = null;
         }

@@ -79,7 +79,7 @@ public class DataHeartbeat : Data
                 }
             }
         }
-        catch (Exception Exception)
+        catch (Exception)
         {
             bRes = false;
         }

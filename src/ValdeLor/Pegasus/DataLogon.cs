@@ -64,7 +64,7 @@ internal class DataLogon : Data
             m_nResponseCode = 0;
             m_sMessage = null;
         }
-        catch (Exception Exception)
+        catch (Exception)
         {
         }
     }
@@ -106,7 +106,7 @@ internal class DataLogon : Data
 
             baRes = PackMessage(xdMessage.OuterXml);
         }
-        catch (Exception Exception)
+        catch (Exception)
         {
         }
 
@@ -158,7 +158,7 @@ internal class DataLogon : Data
                 }
             }
         }
-        catch (Exception Exception)
+        catch (Exception)
         {
             bRes = false;
         }

@@ -17,7 +17,7 @@ internal class Server : IDisposable
         {
             m_tcpServer = new();
         }
-        catch (Exception Exception) { }
+        catch (Exception) { }
     }
 
     ~Server()
@@ -27,7 +27,7 @@ internal class Server : IDisposable
             Stop();
             Dispose(false);
         }
-        catch (Exception Exception) { }
+        catch (Exception) { }
     }
 
     internal string ServerAddress
@@ -89,7 +89,7 @@ internal class Server : IDisposable
                 }
             }
         }
-        catch (Exception Exception)
+        catch (Exception)
         {
             bRes = false;
         }
@@ -124,7 +124,7 @@ internal class Server : IDisposable
                 Disconnect();
             }
         }
-        catch (Exception Exception)
+        catch (Exception)
         {
             bRes = false;
         }
@@ -176,9 +176,9 @@ internal class Server : IDisposable
 
                     } 
 
-                    m_nsTcpStream?.BeginRead(m_baTcpData, 0, m_baTcpData.Length, OnTcpReceive, (object)this);
+                    m_nsTcpStream?.BeginRead(m_baTcpData, 0, m_baTcpData.Length, OnTcpReceive, this);
                 }
-                catch (Exception Exception)
+                catch (Exception)
                 {
                     m_nsTcpStream?.Dispose();
                     m_nsTcpStream = null;
@@ -197,7 +197,7 @@ internal class Server : IDisposable
                 bRes = Connected;
             }
         }
-        catch (Exception Exception)
+        catch (Exception)
         {
             bRes = false;
         }
@@ -266,16 +266,16 @@ internal class Server : IDisposable
                 }
             }
         }
-        catch (Exception Exception)
+        catch (Exception exception)
         {
-            switch (Exception.HResult)
+            switch (exception.HResult)
             {
                 case -2146232800:
                 case -2146232798:
                     bGoodRead = false;// Dead Socket
                     break;
                 default:
-                    Debug.WriteLine(Exception.ToString());
+                    Debug.WriteLine(exception.ToString());
                     break;
             }
         }
@@ -284,7 +284,7 @@ internal class Server : IDisposable
         {
             if (bGoodRead)
             {
-                m_nsTcpStream?.BeginRead(m_baTcpData, 0, m_baTcpData.Length, OnTcpReceive, (object)this);
+                m_nsTcpStream?.BeginRead(m_baTcpData, 0, m_baTcpData.Length, OnTcpReceive, this);
             }
             else
             {
@@ -305,9 +305,9 @@ internal class Server : IDisposable
         {
             Debug.WriteLine(stackoverflowException.ToString());
         }
-        catch (Exception Exception)
+        catch (Exception exception)
         {
-            Debug.WriteLine(Exception.ToString());
+            Debug.WriteLine(exception.ToString());
         }
     }
 
@@ -374,7 +374,7 @@ internal class Server : IDisposable
                 }
             }
         }
-        catch (Exception Exception)
+        catch (Exception)
         {
         }
 
@@ -511,8 +511,7 @@ internal class Server : IDisposable
 
                 string? sToSend = null;
 
-                Data? dMessage = null;
-                dMessage = Data.LoadData(xnSPClient, rmMessage.Client, (IPEndPoint)rmMessage.Sender);
+                Data? dMessage = Data.LoadData(xnSPClient, rmMessage.Client, (IPEndPoint)rmMessage.Sender);
                 if ((dMessage != null) && (dMessage.DataGood))
                 {
                     ProcessReceivedMsg(dMessage, rmMessage, swProcess);
@@ -526,13 +525,13 @@ internal class Server : IDisposable
                         byte[] baToSend = Utils.ToByteArray(sToSend);
                         rmMessage.Client.GetStream().Write(baToSend, 0, baToSend.Length);
                     }
-                    catch (Exception Exception) { }
+                    catch (Exception) { }
                 }
 
                 swProcess.Stop();
             }
         }
-        catch (Exception Exception) { }
+        catch (Exception) { }
 
     }
 
@@ -556,7 +555,7 @@ internal class Server : IDisposable
                 }
             }
         }
-        catch (Exception Exception)
+        catch (Exception)
         {
         }
     }
@@ -575,7 +574,7 @@ internal class Server : IDisposable
                 }
             }
         }
-        catch (Exception Exception)
+        catch (Exception)
         {
         }
     }
@@ -626,7 +625,7 @@ internal class Server : IDisposable
                 m_sConnectError = "Not connected to server";
             }
         }
-        catch (Exception Exception)
+        catch (Exception)
         {
         }
 
@@ -655,7 +654,7 @@ internal class Server : IDisposable
                 }
             }
         }
-        catch (Exception Exception)
+        catch (Exception)
         {
         }
 

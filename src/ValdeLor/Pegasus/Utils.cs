@@ -151,8 +151,7 @@ public static class Utils
 		bool bRet = false;
 		if (!string.IsNullOrWhiteSpace(sNumber) && sNumber.Length >= 2)
         {
-			string sNum = sNumber;
-			bRet = GetLUHN(sNum.Substring(0, sNum.Length - 1)) == (sNumber[sNumber.Length - 1] & 0x0F);
+			bRet = GetLUHN(sNumber.Substring(0, sNumber.Length - 1)) == (sNumber[sNumber.Length - 1] & 0x0F);
 		}
 		return bRet;
 	}
